@@ -63,8 +63,8 @@ namespace HamsterSyncDll
 			ArrayList outlookContacts = this._brokerBank.OuBroker.Contacts;
 
 			ArrayList FailedToOutlook;
-			// In Auto mode, local to Google runs first, then Google to local.
-			if ( mode == SyncMode.Auto || mode == SyncMode.LocalToGoogle )
+			// In TwoWay mode, local to Google runs first, then Google to local.
+			if ( mode == SyncMode.TwoWay || mode == SyncMode.LocalToGoogle )
 			{
 				ArrayList failedList = FromOutlookToGoogle( outlookContacts, googleContacts, outlookChecks, googleChecks );
 
@@ -74,7 +74,7 @@ namespace HamsterSyncDll
 					bIsSynchronized = false;
 				}
 			}
-			if ( mode == SyncMode.Auto || mode == SyncMode.GoogleToLocal )
+			if ( mode == SyncMode.TwoWay || mode == SyncMode.GoogleToLocal )
 			{
 				FailedToOutlook = FromGoogleToOutlook( googleContacts, outlookContacts, googleChecks, outlookChecks );
 
@@ -282,7 +282,7 @@ namespace HamsterSyncDll
 			ArrayList googleContacts = this._brokerBank.GoBroker.Contacts;
 			ArrayList wabContacts = this._brokerBank.WaBroker.Contacts;
 			ArrayList FailedToWab, FailedToGoogleList;
-			if ( mode == SyncMode.Auto || mode == SyncMode.LocalToGoogle )
+			if ( mode == SyncMode.TwoWay || mode == SyncMode.LocalToGoogle )
 			{
 				FailedToGoogleList = FromWabToGoogle( wabContacts, googleContacts, wabChecks, googleChecks );
 				if ( FailedToGoogleList.Count > 0 )
@@ -291,7 +291,7 @@ namespace HamsterSyncDll
 					bIssynchronized = false;
 				}
 			}
-			if ( mode == SyncMode.Auto || mode == SyncMode.GoogleToLocal )
+			if ( mode == SyncMode.TwoWay || mode == SyncMode.GoogleToLocal )
 			{
 				FailedToWab = FromGoogleToWab( googleContacts, wabContacts, googleChecks, wabChecks );
 				if ( FailedToWab.Count > 0 )

@@ -36,6 +36,42 @@ namespace HamsterSyncDll
             UpdateContactFromGoogle(wContact, gContact);
             return wContact;
         }
+        /// <summary>
+        /// Makes the contact a member of a local group named after each online group, then fills
+        /// the empty mail, phone and address fields.
+        /// </summary>
+        public void UpdateContactFromGoogle(NKTWABLib.Contact wContact, Google.Contacts.Contact gContact)
+        {
+            for (int i = 0; i < gContact.ContactEntry.GroupMembership.Count; i++)
+            {
+                string groupName = _brokerBank.GoBroker.GetGroupByHRef(gContact.ContactEntry.GroupMembership[i].HRef).Title;
+
+                // Built-in online groups never become local groups.
+                if (groupName.IndexOf("System Group:") == 0)
+                    continue;
+
+                NKTWABLib.Group wGroup = _brokerBank.WaBroker.GetGroupByName(groupName);
+                bool found = false;
+                for (int j = 0; j < wGroup.Contacts.Count; j++)
+                {
+                    if (wGroup.Contacts[j + 1].EntryID == wContact.EntryID)
+                    {
+                        found = true;
+                        break;
+                    }
+                }
+
+                if (!found)
+                {
+                    wGroup.AddContact(wContact);
+                    wGroup.Save();
+                }
+            }
+
+            UpdateEmailsFromGoogle(wContact, gContact);
+            UpdateTelephoneNumbersFromGoogle(wContact, gContact);
+            UpdateAddressesFromGoogle(wContact, gContact);
+        }
         private void UpdateEmailsFromGoogle(NKTWABLib.Contact wContact, Google.Contacts.Contact gContact)
         {
             // *** EMAILS ***
