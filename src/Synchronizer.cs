@@ -287,7 +287,7 @@ namespace HamsterSyncDll
 				FailedToGoogleList = FromWabToGoogle( wabContacts, googleContacts, wabChecks, googleChecks );
 				if ( FailedToGoogleList.Count > 0 )
 				{
-					WriteErrorRpt( "Google", FailedToGoogleList );
+					WriteErrorRpt( "Wab", FailedToGoogleList );
 					bIssynchronized = false;
 				}
 			}
@@ -296,7 +296,7 @@ namespace HamsterSyncDll
 				FailedToWab = FromGoogleToWab( googleContacts, wabContacts, googleChecks, wabChecks );
 				if ( FailedToWab.Count > 0 )
 				{
-					WriteErrorRpt( "WAB", FailedToWab );
+					WriteErrorRpt( "Google", FailedToWab );
 					bIssynchronized = false;
 				}
 			}
@@ -354,7 +354,7 @@ namespace HamsterSyncDll
 					#region Check whether wContact and gContact modified or not
 					DateTime wTRe = wContact.LastModificationTime;
 					int nCompare = DateTime.Compare( wTRe, gContact.Updated );
-					bool bCompare = gContacts.Contains( wName ) || wContacts.Contains( wName );
+					bool bCompare = gDuplicates.Contains( wName ) || wDuplicates.Contains( wName );
 					#endregion
 
 					#region Check duplicates
@@ -423,7 +423,7 @@ namespace HamsterSyncDll
 					#region Check whether wContact and gContact modified or not
 					DateTime we = wContact.LastModificationTime;
 					int n = DateTime.Compare( we, gContact.Updated );
-					bool bCompare = gContacts.Contains( gName ) || wContacts.Contains( gName );
+					bool bCompare = gDupilicates.Contains( gName ) || wDuplicates.Contains( gName );
 
 					if ( n == 0 )
 					{
