@@ -2,6 +2,7 @@
 // the members of each group, kept in wab.xml. Only the members the library calls.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml.Serialization;
 using Stubs;
 
@@ -148,14 +149,14 @@ namespace NKTWABLib
 
         [XmlAttribute] public string Name { get; set; } = string.Empty;
         /// <summary>
-        /// The EntryIDs of the member contacts.
+        /// The EntryIDs of the member contacts, each as often as it was added.
         /// </summary>
         [XmlElement("Member")] public List<string> Members { get; } = new List<string>();
 
         [XmlIgnore]
         public Contacts Contacts
         {
-            get { return new Contacts(Folder.ContactList.FindAll(contact => Members.Contains(contact.EntryID))); }
+            get { return new Contacts(Members.SelectMany(id => Folder.ContactList.Where(contact => contact.EntryID == id)).ToList()); }
         }
 
         public void AddContact(Contact contact)
