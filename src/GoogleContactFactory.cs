@@ -244,8 +244,8 @@ namespace HamsterSyncDll
         }
 
         /// <summary>
-        /// Returns whether anything was appended, which tells the next part to prefix ", ". Leading
-        /// and trailing spaces are trimmed first.
+        /// Returns whether the address holds any part yet, which tells the next part to prefix ", ".
+        /// Leading and trailing spaces are trimmed first.
         /// </summary>
         private bool AddAddressPart(ref string address, string part, bool comma)
         {
@@ -260,7 +260,7 @@ namespace HamsterSyncDll
 
                 return true;
             }
-            return false;
+            return comma;
         }
 
         private bool AddEmailToContact(string email, Contact gContact)
