@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using Google.Contacts;
 using Microsoft.Office.Interop.Outlook;
@@ -131,11 +130,7 @@ namespace HamsterSyncDll.Tests
                 .Where(c => c.FirstName == "Eve").Select(c => c.Email1Address));
             OnlineContact("Bob Stone");
             OutlookContact("Ann Marie Lee");
-            string report = File.ReadAllText(ErrorReport);
-            int[] at = new[] { "items in local contacts", "<LI>Eve Hart (EntryID = eve1) </LI>", "<LI>Eve Hart (EntryID = eve2) </LI>",
-                "items in Google contacts", "<LI>Eve Hart (ID = urn:c:eve)</LI>" }.Select(s => report.IndexOf(s)).ToArray();
-            Assert.DoesNotContain(-1, at);
-            Assert.Equal(at.OrderBy(i => i), at);
+            AssertEveReported();
         }
 
         [Fact]

@@ -91,6 +91,18 @@ namespace HamsterSyncDll.Tests
             return string.Join(", ", contact.GroupMembership.Select(m => online.GetGroupByHRef(m.HRef).Title).OrderBy(t => t));
         }
 
+        /// <summary>
+        /// The two local Eve Harts (eve1, eve2) under the local heading, then the online one under the Google heading.
+        /// </summary>
+        protected static void AssertEveReported()
+        {
+            string report = File.ReadAllText(ErrorReport);
+            int[] at = new[] { "items in local contacts", "<LI>Eve Hart (EntryID = eve1) </LI>", "<LI>Eve Hart (EntryID = eve2) </LI>",
+                "items in Google contacts", "<LI>Eve Hart (ID = urn:c:eve)</LI>" }.Select(s => report.IndexOf(s)).ToArray();
+            Assert.DoesNotContain(-1, at);
+            Assert.Equal(at.OrderBy(i => i), at);
+        }
+
         private static string Kind(string rel)
         {
             return rel.Substring(rel.IndexOf('#') + 1);
