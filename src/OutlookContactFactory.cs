@@ -129,13 +129,12 @@ namespace HamsterSyncDll
         {
             foreach (PhoneNumber telephonenumber in gContact.Phonenumbers)
             {
-                // This early exit tests for null rather than emptiness, so empty-string slots
-                // still let the loop continue.
-                if (oContact.HomeTelephoneNumber != null &&
-                    oContact.Home2TelephoneNumber != null &&
-                    oContact.BusinessTelephoneNumber != null &&
-                    oContact.Business2TelephoneNumber != null &&
-                    oContact.MobileTelephoneNumber != null)
+                // Stops once every slot holds a number; empty-string slots count as free.
+                if (!Tools.IsEmpty(oContact.HomeTelephoneNumber) &&
+                    !Tools.IsEmpty(oContact.Home2TelephoneNumber) &&
+                    !Tools.IsEmpty(oContact.BusinessTelephoneNumber) &&
+                    !Tools.IsEmpty(oContact.Business2TelephoneNumber) &&
+                    !Tools.IsEmpty(oContact.MobileTelephoneNumber))
                 {
                     break;
                 }

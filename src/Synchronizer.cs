@@ -470,7 +470,7 @@ namespace HamsterSyncDll
 			try
 			{
 				// Appending lets two directions in one run share the same file.
-				StreamWriter writer = File.AppendText( Path.GetTempPath() + "errorrpt.htm" );
+				using StreamWriter writer = File.AppendText( Path.GetTempPath() + "errorrpt.htm" );
 			
 				writer.WriteLine( "<html>\n<body>\n<meta http-equiv=\"Content-Type\" content=\"text/html; charset=ISO-8859-1\">\n" );
 				if (failedName == "Outlook" || failedName == "Wab" )

@@ -65,6 +65,8 @@ namespace HamsterSyncDll
 			}
 
 			// Refresh Groups
+			if ( mailFolder == null )
+				return;
 			for (int i=0;i<mailFolder.Groups.Count;i++)
 			{
 				// Here we get the oGroup.

@@ -59,7 +59,8 @@ namespace HamsterSyncDll.Tests
         [Fact]
         public void OutlookFillsThreeEmailsTwoHomeAndTwoWorkPhonesOneAddressPerKindAndOneIM()
         {
-            ContactItem item = new ContactItem { MobileTelephoneNumber = "h1" };
+            ContactItem item = new ContactItem { HomeTelephoneNumber = "", Home2TelephoneNumber = "", BusinessTelephoneNumber = "",
+                Business2TelephoneNumber = "", MobileTelephoneNumber = "h1" };
             Contact online = ContactWith(new EMail("1@x.org"), new EMail("2@x.org"), new EMail("1@x.org"), new EMail("3@x.org"),
                 new EMail("4@x.org"), Phone("h1", ContactsRelationships.IsHome), Phone("h2", ContactsRelationships.IsHome),
                 Phone("h3", ContactsRelationships.IsHome), Phone("h4", ContactsRelationships.IsHome), Phone("w1", ContactsRelationships.IsWork),

@@ -89,6 +89,8 @@ namespace HamsterSyncDll.Tests
         [Fact]
         public void LocalToGoogleRunsOnlyTheWabToOnlineDirection()
         {
+            Write("wab.xml", "<wab><Folder Name='Other'/></wab>");
+            Assert.Empty(new WabBroker().Contacts);
             WriteOneOnEachSide();
 
             Assert.True(SignIn().SyncWabGoogle(SyncMode.LocalToGoogle));
