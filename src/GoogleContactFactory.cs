@@ -73,7 +73,7 @@ namespace HamsterSyncDll
 
             // Uses |= rather than || so every update runs, not only until the first change.
             result |= UpdateEmailsFromOutlook(gContact, oContact);
-            result |= UpdateTelehponesFromOutlook(gContact, oContact);
+            result |= UpdateTelephonesFromOutlook(gContact, oContact);
             result |= UpdateIMsFromOutlook(gContact, oContact);
             result |= UpdateAddressesFromOutlook(gContact, oContact);
             
@@ -91,7 +91,7 @@ namespace HamsterSyncDll
             return result;
         }
 
-        private bool UpdateTelehponesFromOutlook(Contact gContact, ContactItem oContact)
+        private bool UpdateTelephonesFromOutlook(Contact gContact, ContactItem oContact)
         {
             bool result = false;
 
@@ -186,7 +186,7 @@ namespace HamsterSyncDll
             }
 
             result |= UpdateEmailsFromWab(gContact, wContact);
-            result |= UpdateTelehponesFromWab(gContact, wContact);
+            result |= UpdateTelephonesFromWab(gContact, wContact);
             result |= UpdateAddressesFromWab(gContact, wContact);
 
             return result;
@@ -203,7 +203,7 @@ namespace HamsterSyncDll
             return result;
         }
 
-        private bool UpdateTelehponesFromWab(Contact gContact, NKTWABLib.Contact wContact)
+        private bool UpdateTelephonesFromWab(Contact gContact, NKTWABLib.Contact wContact)
         {
             bool result = false;
 
