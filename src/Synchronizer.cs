@@ -266,7 +266,7 @@ namespace HamsterSyncDll
 		public bool SyncWabGoogle( SyncMode mode )
 		{
 			File.Delete( Path.GetTempPath() + "errorrpt.htm" );
-			bool bIssynchronized = true;
+			bool bIsSynchronized = true;
 			this._brokerBank.InitializeWabBroker( );
 
 			// Refresh the Broker
@@ -288,7 +288,7 @@ namespace HamsterSyncDll
 				if ( FailedToGoogleList.Count > 0 )
 				{
 					WriteErrorRpt( "Wab", FailedToGoogleList );
-					bIssynchronized = false;
+					bIsSynchronized = false;
 				}
 			}
 			if ( mode == SyncMode.TwoWay || mode == SyncMode.GoogleToLocal )
@@ -297,10 +297,10 @@ namespace HamsterSyncDll
 				if ( FailedToWab.Count > 0 )
 				{
 					WriteErrorRpt( "Google", FailedToWab );
-					bIssynchronized = false;
+					bIsSynchronized = false;
 				}
 			}
-			return bIssynchronized;
+			return bIsSynchronized;
 		}
 
 		#region WAB
@@ -352,14 +352,14 @@ namespace HamsterSyncDll
 					#endregion
 
 					#region Check whether wContact and gContact modified or not
-					DateTime wTRe = wContact.LastModificationTime;
-					int nCompare = DateTime.Compare( wTRe, gContact.Updated );
-					bool bCompare = gDuplicates.Contains( wName ) || wDuplicates.Contains( wName );
+					DateTime we = wContact.LastModificationTime;
+					int nCompare = DateTime.Compare( we, gContact.Updated );
+					bool bIsDuplicated = gDuplicates.Contains( wName ) || wDuplicates.Contains( wName );
 					#endregion
 
 					#region Check duplicates
 					// Caller must make sure either outlook or google has a duplicate name without same EntryID/id
-					if( bCompare )
+					if( bIsDuplicated )
 					{
 						// Failed list
 						arSyncNotOk .Add( wContact );
@@ -386,7 +386,7 @@ namespace HamsterSyncDll
 		/// Copies Google contacts into the WAB, creating unmatched ones and updating matched ones
 		/// whose times differ.
 		/// </summary>
-		private ArrayList FromGoogleToWab( ArrayList gContacts, ArrayList wContacts, Hashtable gDupilicates, Hashtable wDuplicates )
+		private ArrayList FromGoogleToWab( ArrayList gContacts, ArrayList wContacts, Hashtable gDuplicates, Hashtable wDuplicates )
 		{
 			ArrayList arContacts = new ArrayList( );
 			ArrayList arSyncNotOk = new ArrayList( );
@@ -423,7 +423,7 @@ namespace HamsterSyncDll
 					#region Check whether wContact and gContact modified or not
 					DateTime we = wContact.LastModificationTime;
 					int n = DateTime.Compare( we, gContact.Updated );
-					bool bCompare = gDupilicates.Contains( gName ) || wDuplicates.Contains( gName );
+					bool bIsDuplicated = gDuplicates.Contains( gName ) || wDuplicates.Contains( gName );
 
 					if ( n == 0 )
 					{
@@ -435,7 +435,7 @@ namespace HamsterSyncDll
 					{
 						#region Check duplicates
 						// Caller must make sure either outlook or google has a duplicate name without same EntryID/id
-						if( bCompare )
+						if( bIsDuplicated )
 						{
 							// Failed list
 							arSyncNotOk .Add( gContact );
