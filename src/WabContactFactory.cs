@@ -1,5 +1,6 @@
 using Google.Contacts;
 using NKTWABLib;
+using Google.GData.Extensions;
 
 namespace HamsterSyncDll
 {
@@ -107,18 +108,18 @@ namespace HamsterSyncDll
             // after that, so a second "home" number is ignored.
             foreach (Google.GData.Extensions.PhoneNumber num in gContact.Phonenumbers)
             {
-                if (num.Rel == "http://schemas.google.com/g/2005#home" && Tools.IsEmpty(wContact.HomeTelephoneNumber))
+                if (num.Rel == ContactsRelationships.IsHome && Tools.IsEmpty(wContact.HomeTelephoneNumber))
                     wContact.HomeTelephoneNumber = num.Value;
-                if (num.Rel == "http://schemas.google.com/g/2005#work" && Tools.IsEmpty(wContact.BusinessTelephoneNumber))
+                if (num.Rel == ContactsRelationships.IsWork && Tools.IsEmpty(wContact.BusinessTelephoneNumber))
                     wContact.BusinessTelephoneNumber = num.Value;
-                if (num.Rel == "http://schemas.google.com/g/2005#mobile" && Tools.IsEmpty(wContact.MobileTelephoneNumber))
+                if (num.Rel == ContactsRelationships.IsMobile && Tools.IsEmpty(wContact.MobileTelephoneNumber))
                     wContact.MobileTelephoneNumber = num.Value;
 
-                if (num.Rel == "http://schemas.google.com/g/2005#home_fax" && Tools.IsEmpty(wContact.HomeFaxNumber))
+                if (num.Rel == ContactsRelationships.IsHomeFax && Tools.IsEmpty(wContact.HomeFaxNumber))
                     wContact.HomeFaxNumber = num.Value;
-                if (num.Rel == "http://schemas.google.com/g/2005#work_fax" && Tools.IsEmpty(wContact.BusinessFaxNumber))
+                if (num.Rel == ContactsRelationships.IsWorkFax && Tools.IsEmpty(wContact.BusinessFaxNumber))
                     wContact.BusinessFaxNumber = num.Value;
-                if (num.Rel == "http://schemas.google.com/g/2005#mobile" && Tools.IsEmpty(wContact.MobileTelephoneNumber))
+                if (num.Rel == ContactsRelationships.IsMobile && Tools.IsEmpty(wContact.MobileTelephoneNumber))
                     wContact.MobileTelephoneNumber = num.Value;
             }
         }
@@ -140,14 +141,14 @@ namespace HamsterSyncDll
             // addresses of one Rel the last one wins.
             foreach (Google.GData.Extensions.PostalAddress addr in gContact.PostalAddresses)
             {
-                if (addr.Rel == "http://schemas.google.com/g/2005#home")
+                if (addr.Rel == ContactsRelationships.IsHome)
                 {
                     if (updateHomeAddr)
                     {
                         wContact.HomeAddressStreet = addr.Value;
                     }
                 }
-                if (addr.Rel == "http://schemas.google.com/g/2005#work")
+                if (addr.Rel == ContactsRelationships.IsWork)
                 {
                     if (updateWorkAddr)
                     {
