@@ -97,9 +97,7 @@ namespace HamsterSyncDll
 
         public Group GetGroupByHRef(string HRef)
         {
-            Group result = _cr.Retrieve<Group>(new Uri(HRef));
-
-            return result;
+            return _cr.Retrieve<Group>(new Uri(HRef));
         }
 
         /// <summary>

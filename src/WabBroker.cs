@@ -136,7 +136,7 @@ namespace HamsterSyncDll
 		public Contact CreateNewContact( )
 		{
 			IFolderContacts contacts = ( IFolderContacts )mailFolder.Contacts;
-			return ( ( IFolderContacts )contacts ).Add( );
+			return contacts.Add( );
 		}
 	}
 }
