@@ -69,15 +69,15 @@ namespace HamsterSyncDll
 				return;
 			for (int i=0;i<mailFolder.Groups.Count;i++)
 			{
-				// Here we get the oGroup.
-				Group oGroup=mailFolder.Groups[ (i+1) ];
-				// len how many contacts a oGroup have
-				for (int j=0;j<oGroup.Contacts.Count;j++)
+				// Here we get the wGroup.
+				Group wGroup=mailFolder.Groups[ (i+1) ];
+				// len how many contacts a wGroup have
+				for (int j=0;j<wGroup.Contacts.Count;j++)
 				{
-					Contact contact = oGroup.Contacts[j+1];	
+					Contact contact = wGroup.Contacts[j+1];	
 					// put contact into _contactGroups, a hashtable
 					ArrayList ar = ( ArrayList )_contactGroups[ contact.EntryID ];
-					ar.Add( oGroup );
+					ar.Add( wGroup );
 				}
 			}
 
